@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Specialized;
+using Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess;
 
 namespace Autodesk.ADT.AecDtlDbLib.Keynotes
 {

@@ -172,6 +172,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
             try
             {
                 dataAdapter = new OleDbDataAdapter(cmdText, dbManager.Connection);
+                dataAdapter.RowUpdating += new OleDbRowUpdatingEventHandler(rowUpdating);
                 dataAdapter.FillEx(ref this.dataSet, this.tableName);
 
                 if (this.dataSet.Tables.Count > 0)

@@ -4,7 +4,6 @@ using System.Data;
 using Autodesk.ADT.AecDtlDbLib.DBAccess;
 using Autodesk.ADT.AecDtlDbLib.Data;
 using Autodesk.ADT.AecDtlDbLib.Keynotes.Sorting;
-using Autodesk.Aec.DatabaseServices;
 using Autodesk.Aec.OleDb64;
 
 namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess

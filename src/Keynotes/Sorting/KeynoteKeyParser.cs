@@ -101,7 +101,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.Sorting
 
         // Each vector starts again from the full trimmed key, because a failed attempt has already
         // cut part of the buffer.
-        String buffer = new String(key.Trim());
+        String buffer = new String(key.Trim().ToCharArray());
 
         //  extract the fields as defined in the vector
         parsedStrings = new StringCollection();
@@ -180,7 +180,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.Sorting
             if (buffer.Length < dataField.fieldLength) { return null; }
 
             //  extract the data
-            returnString = new String(buffer.Substring(0, dataField.fieldLength));
+            returnString = new String(buffer.Substring(0, dataField.fieldLength).ToCharArray());
 
             // Fixed fields are cut by position first and typed second, so "[##]" against "A1-"
             // fails rather than searching further.
@@ -253,7 +253,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.Sorting
             //  if this is the last mask column
             if (maskColumnIndex == sortMaskVector.Count - 1)
             {
-              returnString = new String(buffer);
+              returnString = new String(buffer.ToCharArray());
               // A trailing variable field takes the whole rest of the buffer, so for "[#...#]" the
               // key "12A" fails rather than splitting.
               if (dataField.fieldType == SortMaskDataField.DataFieldType.Numeric && isNumericString(returnString) == false)
@@ -327,7 +327,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.Sorting
             }
             else
             {
-              returnString = new String(buffer.Substring(0, separatorPos));
+              returnString = new String(buffer.Substring(0, separatorPos).ToCharArray());
               if (dataField.fieldType == SortMaskDataField.DataFieldType.Numeric && isNumericString(returnString) == false)
               {
                 return null;

@@ -145,7 +145,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.Sorting
     {
       // new string(maskString) throws on a null mask before the try block, so a null mask throws
       // instead of returning null.
-      string workingString = new string(maskString).Trim();
+      string workingString = new string(maskString.ToCharArray()).Trim();
       bool havePossibleData = false;
 
       var sortMaskVector = new SortMaskVector();
