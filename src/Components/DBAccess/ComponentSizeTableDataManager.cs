@@ -425,9 +425,9 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
 
             OleDbCommand command = new OleDbCommand(cmdString, db.Connection);
 
-            // A statement that changes no rows reports 0 or -1, so the result can be false even
-            // when the column was dropped.
-            return (command.ExecuteNonQuery() > 0);
+            // ALTER TABLE changes no rows, so its count tells nothing; a failure throws.
+            command.ExecuteNonQuery();
+            return true;
         }
 
 
