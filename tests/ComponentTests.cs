@@ -27,10 +27,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Tests
 
         private static ComponentDbManager Open(string path)
         {
-            ComponentDbManager db = new ComponentDbManager(path);
-            db.SilentExceptions = true;
-            Assert.NotNull(db.EstablishConnection());
-            return db;
+            return TestDatabase.Open(new ComponentDbManager(path));
         }
 
         private static SizeTableColumnInfoContainer LengthColumn()

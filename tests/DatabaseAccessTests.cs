@@ -15,10 +15,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Tests
     {
         private static DataBaseAccessManagerBase Open(string path)
         {
-            DataBaseAccessManagerBase db = new DataBaseAccessManagerBase(path);
-            db.SilentExceptions = true;
-            Assert.NotNull(db.EstablishConnection());
-            return db;
+            return TestDatabase.Open(new DataBaseAccessManagerBase(path));
         }
 
         [Fact]

@@ -17,10 +17,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Tests
 
         private static KeynoteDbManager Open(string path)
         {
-            KeynoteDbManager db = new KeynoteDbManager(path);
-            db.SilentExceptions = true;
-            Assert.NotNull(db.EstablishConnection());
-            return db;
+            return TestDatabase.Open(new KeynoteDbManager(path));
         }
 
         private static KeynoteGraph BuildGraph(KeynoteDbManager db)

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using Autodesk.ADT.AecDtlDbLib.DBAccess;
 using Mono.Data.Sqlite;
+using Xunit;
 
 namespace Autodesk.ADT.AecDtlDbLib.Tests
 {
@@ -32,6 +34,16 @@ namespace Autodesk.ADT.AecDtlDbLib.Tests
                 new SqliteCommand(sql, connection).ExecuteNonQuery();
             }
             return path;
+        }
+
+        /// <summary>
+        /// Connects a manager that reports errors without a message box.
+        /// </summary>
+        public static T Open<T>(T db) where T : DataBaseAccessManagerBase
+        {
+            db.SilentExceptions = true;
+            Assert.NotNull(db.EstablishConnection());
+            return db;
         }
 
         public static object Scalar(string path, string sql)
