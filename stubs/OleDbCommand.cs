@@ -99,16 +99,14 @@ namespace Autodesk.Aec.OleDb64
             parameters = _parameters;
         }
 
-        public int Add(OleDbParameter parameter)
+        public void Add(OleDbParameter parameter)
         {
-            return parameters.Add(parameter.parameter);
+            parameters.Add(parameter.parameter);
         }
 
-        public OleDbParameter AddWithValue(string name, object value)
+        public void AddWithValue(string name, object value)
         {
-            OleDbParameter parameter = new OleDbParameter(name, value);
-            Add(parameter);
-            return parameter;
+            Add(new OleDbParameter(name, value));
         }
 
         public void Clear()

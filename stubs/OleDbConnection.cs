@@ -7,7 +7,7 @@ using Mono.Data.Sqlite;
 
 namespace Autodesk.Aec.OleDb64
 {
-    public sealed class OleDbConnection : IDisposable
+    public sealed class OleDbConnection
     {
         internal readonly SqliteConnection connection;
 

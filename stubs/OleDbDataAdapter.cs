@@ -34,7 +34,7 @@ namespace Autodesk.Aec.OleDb64
         /// <summary>
         /// The table is laid out first, so that whole numbers are held as Int32, as Jet gives them.
         /// </summary>
-        public int FillEx(ref DataSet dataSet, string srcTable)
+        public void FillEx(ref DataSet dataSet, string srcTable)
         {
             if (!dataSet.Tables.Contains(srcTable))
             {
@@ -48,12 +48,12 @@ namespace Autodesk.Aec.OleDb64
                     }
                 }
             }
-            return adapter.Fill(dataSet, srcTable);
+            adapter.Fill(dataSet, srcTable);
         }
 
-        public int UpdateEx(ref DataSet dataSet, string srcTable)
+        public void UpdateEx(ref DataSet dataSet, string srcTable)
         {
-            return adapter.Update(dataSet, srcTable);
+            adapter.Update(dataSet, srcTable);
         }
 
         private void OnRowUpdating(object sender, RowUpdatingEventArgs e)

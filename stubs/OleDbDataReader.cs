@@ -68,14 +68,13 @@ namespace Autodesk.Aec.OleDb64
         /// <summary>
         /// Fills the whole row at once.
         /// </summary>
-        public int GetValuesEx(out object[] values)
+        public void GetValuesEx(out object[] values)
         {
             values = new object[reader.FieldCount];
             for (int i = 0; i < values.Length; i++)
             {
                 values[i] = GetValue(i);
             }
-            return values.Length;
         }
 
         /// <summary>

@@ -180,9 +180,12 @@ namespace Autodesk.ADT.AecDtlDbLib.Tests
             ComponentSizeTableDataManager sizes = db.ComponentSizeTableDataManager;
 
             Assert.Equal("Size", db.GetColumnNameDictionary()["description"]);
+            Assert.True(db.SetColumnDisplayData(0, "keynote", "Keynote key"));
+            Assert.Equal("Keynote key", db.GetColumnNameDictionary()["KEYNOTE"]);
             Assert.True(db.SetColumnDisplayData(100001, "length", "Length (mm)"));
             Assert.True(db.SetColumnDisplayData(100001, "LENGTH", "Shank length"));
-            Assert.Equal(100001, db.GetScalar("SELECT [ID] FROM [ColumnDisplay] WHERE [TableID] = 100001 AND [MODIFIED] = -1"));
+            Assert.Equal(new object[] { 100001, 100002 }, new[] { db.GetScalar("SELECT [ID] FROM [ColumnDisplay] WHERE [GlobalName] = 'KEYNOTE'"),
+                db.GetScalar("SELECT [ID] FROM [ColumnDisplay] WHERE [TableID] = 100001 AND [MODIFIED] = -1") });
             Assert.Equal(1, db.GetScalar("SELECT COUNT(*) FROM [ColumnDisplay] WHERE [TableID] = 100001"));
             Assert.Equal("Shank length", sizes.GetLocalColumnName(100001, "length"));
             Assert.Equal("Size", sizes.GetLocalColumnName("DESCRIPTION"));
@@ -190,7 +193,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Tests
             MapStringToObj columns = sizes.GetComponentSizeTableColumnInfo(100001);
             Assert.Equal("Shank length", ((ColumnDisplayData)columns["LENGTH"]).LocalName);
             Assert.True(((ColumnDisplayData)columns["PICTURE"]).IsHidden);
-            Assert.Equal(3, columns.Count);
+            Assert.Equal(4, columns.Count);
 
             Assert.True(db.DeleteColumnDisplayRecord(100001, "LENGTH"));
             Assert.Null(sizes.GetLocalColumnName(100001, "LENGTH"));
