@@ -106,6 +106,9 @@ namespace Autodesk.ADT.AecDtlDbLib.Tests
             nuts.Picture = "nuts.png";
             Assert.True(db.UpdateGroupRecordData(nuts));
             Assert.Equal("Hex nuts", db.GetGroup(100001).Name);
+            wingNuts.SearchKey = "wing";
+            Assert.True(db.UpdateGroupRecordData(wingNuts));
+            Assert.Equal("wing", db.GetGroup(100002).SearchKey);
 
             Assert.Equal("FAST", db.GetGroupPathKey(1));
             Assert.Null(db.GetGroupPathKey(3));
@@ -125,13 +128,16 @@ namespace Autodesk.ADT.AecDtlDbLib.Tests
         public void Components_AreCreatedWithTheirSizeTables_UpdatedAndDeleted()
         {
             ComponentDbManager db = Open(TestDatabase.CreateComponentDb(Groups));
-            Component carriage = new Component { ParentGroupId = 2, Name = "Carriage bolt", TableName = "CarriageBolts",
+            Component carriage = new Component { ParentGroupId = 2, Name = "Carriage bolt", TableName = "Carriage Bolts",
                 DateModified = new DateTime(2026, 3, 4), Units = 1 };
             Component lag = new Component { ParentGroupId = 2, Name = "Lag bolt", TableName = "LagBolts" };
 
-            Assert.True(db.CreateNewComponent("CarriageBolts", ref carriage, LengthColumn()));
+            Assert.True(db.CreateNewComponent("Carriage Bolts", ref carriage, LengthColumn()));
             Assert.True(db.CreateNewComponent("LagBolts", ref lag, LengthColumn()));
             Assert.Equal(new[] { 100001, 100002 }, new[] { carriage.Id, lag.Id });
+            Component again = new Component { ParentGroupId = 2, Name = "Lag bolt", TableName = "LagBolts" };
+            Assert.False(db.CreateNewComponent("LagBolts", ref again, LengthColumn()));
+            Assert.Equal(0, again.Id);
             Assert.True(db.ComponentSizeTableDataManager.IsValidSizeTable("LagBolts"));
             Component stored = db.GetComponent(100001);
             Assert.Equal(DateTime.MinValue, stored.DateCreated);
@@ -146,7 +152,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Tests
             Assert.Equal(modified, db.GetComponent(100001).DateModified);
 
             Assert.True(db.DeleteComponentTable(carriage));
-            Assert.False(db.CheckIfTableExists("CarriageBolts"));
+            Assert.False(db.CheckIfTableExists("Carriage Bolts"));
             Assert.Equal(new[] { 100002 }, db.GetAllComponents().Cast<DtlObject>().Select(component => component.Id));
         }
 

@@ -36,6 +36,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Tests
         [InlineData("{-}")]
         [InlineData("[##")]
         [InlineData("A[##]")]
+        [InlineData("[#x]{-}[#...#]")]
         public void SortMaskParser_RejectsBadMasks(string mask)
         {
             Assert.Null(SortMaskParser.ParseSortMaskString(mask));

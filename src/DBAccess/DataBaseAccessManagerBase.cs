@@ -639,9 +639,7 @@ namespace Autodesk.ADT.AecDtlDbLib.DBAccess
 			{
 				UtilityClass.GuardAgainstNullOrEmptyString("tableName", tableName);
 
-				// The table name is not bracketed here, so names with spaces or reserved words
-				// fail.
-				string cmdString = "DROP TABLE " + tableName;
+				string cmdString = "DROP TABLE [" + tableName + "]";
 				bool returnValue = true;
 				OleDbTransaction transaction = null;
 

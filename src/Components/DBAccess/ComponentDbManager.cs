@@ -430,8 +430,8 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
         }
 
         /// <summary>
-        /// The component record is added only when the table was created. The method still always
-        /// returns true, and a failed AddComponentRecord (-1) is not reflected in the result.
+        /// The component record is added only when the table was created, and the result tells
+        /// whether it was. A failed AddComponentRecord (-1) is not reflected in the result.
         /// </summary>
         public bool CreateNewComponent(string tableName, ref Component component, SizeTableColumnInfoContainer columnInfo)
         {
@@ -442,7 +442,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
                 //put table row into component table
                 this.AddComponentRecord(ref component);
             
-            return true;
+            return retVal;
         }
         
         /// <summary>

@@ -8,9 +8,9 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
     public class ComponentGroup : GroupObject
     {
         private string name;
-        private string pathKey;
-        private string searchKey;
-        private string picture;
+        private string pathKey = string.Empty;
+        private string searchKey = string.Empty;
+        private string picture = string.Empty;
 
         public string Name
         {

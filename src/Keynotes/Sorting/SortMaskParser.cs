@@ -62,7 +62,6 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.Sorting
 
       // The closing bracket found is the first one, so nested brackets are not supported.
       var mask = workingString;
-      workingString = mask.Substring(nextIndex + 1);
       var dataField = mask.Substring(0, nextIndex + 1);
 
       var fieldType = SortMaskDataField.DataFieldType.Unknown;
@@ -118,6 +117,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.Sorting
         fieldLength = charsToCheck;
       }
 
+      workingString = mask.Substring(nextIndex + 1);
       var segment = new SortMaskDataField();
       segment.fieldLength = fieldLength;
       segment.fieldType = fieldType;
