@@ -60,6 +60,8 @@ namespace Autodesk.ADT.AecDtlDbLib.Tests
                 "CREATE TABLE [Components] ([ID] LONG, [Group] LONG, [Name] VARCHAR(255));"));
 
             Assert.True(db.IsOldDbFormat());
+            Component component = new Component { ParentGroupId = 1, Name = "Hex bolt", TableName = "HexBolts" };
+            Assert.False(db.CreateNewComponent("HexBolts", ref component, LengthColumn()));
             Assert.True(db.UpgradeDbFormat());
             Assert.False(db.IsOldDbFormat());
             Assert.Equal("DBTYPE_WLONGVARCHAR", db.GetColumnInfo("Components")["Description"].type);
@@ -99,6 +101,8 @@ namespace Autodesk.ADT.AecDtlDbLib.Tests
             ComponentGroup wingNuts = new ComponentGroup { ParentGroupId = 100001, Name = "Wing nuts" };
             Assert.Equal(100002, db.AddComponentGroup(ref wingNuts));
             Assert.Equal(100001, db.GetGroup(100002).ParentGroupId);
+            Assert.Null(db.GetGroup(99));
+            Assert.Equal(string.Empty, db.GetGroupOrAncestorPathKey(99));
             Assert.Equal(6, db.GetAllGroups().Count);
 
             nuts = db.GetGroup(100001);
@@ -142,6 +146,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Tests
             Component stored = db.GetComponent(100001);
             Assert.Equal(DateTime.MinValue, stored.DateCreated);
             Assert.Equal(new DateTime(2026, 3, 4), stored.DateModified);
+            Assert.Equal(DBNull.Value, db.GetComponentFieldValue(100002, ComponentDbRecord.Field.DateModified));
 
             carriage.Description = "Round head";
             carriage.Author = "O'Neil";
@@ -188,13 +193,15 @@ namespace Autodesk.ADT.AecDtlDbLib.Tests
             Assert.Equal("Size", db.GetColumnNameDictionary()["description"]);
             Assert.True(db.SetColumnDisplayData(0, "keynote", "Keynote key"));
             Assert.Equal("Keynote key", db.GetColumnNameDictionary()["KEYNOTE"]);
+            Assert.True(db.SetColumnDisplayData(0, "description", "Diameter"));
+            Assert.Equal("Diameter", db.GetColumnNameDictionary()["DESCRIPTION"]);
             Assert.True(db.SetColumnDisplayData(100001, "length", "Length (mm)"));
             Assert.True(db.SetColumnDisplayData(100001, "LENGTH", "Shank length"));
             Assert.Equal(new object[] { 100001, 100002 }, new[] { db.GetScalar("SELECT [ID] FROM [ColumnDisplay] WHERE [GlobalName] = 'KEYNOTE'"),
                 db.GetScalar("SELECT [ID] FROM [ColumnDisplay] WHERE [TableID] = 100001 AND [MODIFIED] = -1") });
             Assert.Equal(1, db.GetScalar("SELECT COUNT(*) FROM [ColumnDisplay] WHERE [TableID] = 100001"));
             Assert.Equal("Shank length", sizes.GetLocalColumnName(100001, "length"));
-            Assert.Equal("Size", sizes.GetLocalColumnName("DESCRIPTION"));
+            Assert.Equal("Diameter", sizes.GetLocalColumnName("DESCRIPTION"));
 
             MapStringToObj columns = sizes.GetComponentSizeTableColumnInfo(100001);
             Assert.Equal("Shank length", ((ColumnDisplayData)columns["LENGTH"]).LocalName);

@@ -431,7 +431,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
 
         /// <summary>
         /// The component record is added only when the table was created, and the result tells
-        /// whether it was. A failed AddComponentRecord (-1) is not reflected in the result.
+        /// whether both the table and the record were.
         /// </summary>
         public bool CreateNewComponent(string tableName, ref Component component, SizeTableColumnInfoContainer columnInfo)
         {
@@ -440,7 +440,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
 
             if(retVal == true)
                 //put table row into component table
-                this.AddComponentRecord(ref component);
+                retVal = this.AddComponentRecord(ref component) > 0;
             
             return retVal;
         }
@@ -461,8 +461,8 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
         }
 
         /// <summary>
-        /// There are no null checks, so a null LookupName or DisplayName throws out of GetString.
-        /// That stops the loop, and the units read so far are returned after HandleException.
+        /// Units with a null LookupName or DisplayName are skipped, as GetComponentUnit gives null
+        /// for them.
         /// </summary>
         public System.Collections.ArrayList GetComponentUnits()
         {
@@ -482,6 +482,8 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
                 // populate data
                 while(dataReader.Read())
                 {
+                    if(dataReader.IsDBNull(1) || dataReader.IsDBNull(2))
+                        continue;
                     ComponentUnit unit = new ComponentUnit();
                     unit.ID = dataReader.GetInt32(0);
                     unit.LookupName = dataReader.GetString(1);
@@ -552,9 +554,8 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
         }
 
         /// <summary>
-        /// The loop stops at the first row with a null Key or Value, so rows after it are not read.
-        /// A duplicate Key makes SortedList.Add throw, and the pairs gathered so far are returned
-        /// after HandleException.
+        /// Rows with a null Key or Value are skipped. A duplicate Key makes SortedList.Add throw,
+        /// and the pairs gathered so far are returned after HandleException.
         /// </summary>
         public SortedList GetDirKeys()
         {
@@ -574,11 +575,10 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
                 dataReader = command.ExecuteReader();
             
                 // populate data
-                while(dataReader.Read()
-                    && dataReader.IsDBNull(0) == false 
-                    && dataReader.IsDBNull(1) == false)
+                while(dataReader.Read())
                 {
-                    retVal.Add(dataReader.GetString(0), dataReader.GetString(1));
+                    if(dataReader.IsDBNull(0) == false && dataReader.IsDBNull(1) == false)
+                        retVal.Add(dataReader.GetString(0), dataReader.GetString(1));
                 }
             }
             catch(SystemException ex)
@@ -603,9 +603,10 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
                 "WHERE [ID] = {0}",
                 groupId.ToString());
 
-            // Indexing [0] throws when the group does not exist, or when GetGroups returns null
-            // after a read failure. It does not return null.
-            return this.GetGroups(query)[0] as ComponentGroup;
+            // Null when the group does not exist, or when GetGroups returns null after a read
+            // failure.
+            DtlObjectCollection groups = this.GetGroups(query);
+            return (groups == null || groups.Count == 0) ? null : groups[0] as ComponentGroup;
 
         }
 
@@ -873,8 +874,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
         /// <summary>
         /// Walks up the parent chain until a non-empty PathKey is found or the root (parent 0) is
         /// reached. At the root the root's own PathKey, which may be null or empty, is returned. A
-        /// cycle in the Parent links would loop forever, and a missing group throws from GetGroup
-        /// instead of returning empty.
+        /// cycle in the Parent links would loop forever, and a missing group gives empty.
         /// </summary>
         public string GetGroupOrAncestorPathKey(int groupID)
         {
@@ -883,8 +883,6 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
             do
             {
                 group = this.GetGroup(groupID);
-                // GetGroup never returns null for a missing ID; it throws from indexing instead.
-                // This check only applies to a null element in the collection.
                 if(group == null)
                     return string.Empty;
 
@@ -925,8 +923,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
         }
 
         /// <summary>
-        /// Note that when the root is reached without a picture, the root group itself is returned,
-        /// not null. Callers must still check the Picture value.
+        /// Null when the root is reached without a picture, or a group in the chain is missing.
         /// </summary>
         public ComponentGroup FindGroupOrAncestorWithImage(int groupID)
         {
@@ -943,7 +940,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
                     break;
 
                 if(retVal.ParentGroupId == 0)
-                    break;
+                    return null;
 
                 groupID = retVal.ParentGroupId;
             }
@@ -1014,9 +1011,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
 
             // Setup required params
             Object tableIDObject = System.DBNull.Value;  // Used for "Standard" columns without a table id
-            // A tableID of zero or below stores a global entry with a null TableID. Such entries
-            // are always inserted, never updated, because the lookup below runs only for
-            // table-specific entries.
+            // A tableID of zero or below stores a global entry with a null TableID.
             if(tableID > 0)
                 tableIDObject = tableID; // Use tableID for table specific column display names ("custom" columns)
 
@@ -1034,13 +1029,13 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
 
             int recordID = -1;
 
-            // existing record?
-            if(tableID > 0) // query, unless there is no tableID!
+            // existing record? A global entry is looked up by its null TableID.
             {
                 AECDBA.OleDbDataReader reader = null;
                 string query = string.Format(
-                    "SELECT [ID] FROM [ColumnDisplay] WHERE [TableID] = @TABLE_ID AND " +
-                    " [GlobalName] = @GLOBAL_NAME"
+                    "SELECT [ID] FROM [ColumnDisplay] WHERE {0} AND " +
+                    " [GlobalName] = @GLOBAL_NAME",
+                    tableID > 0 ? "[TableID] = @TABLE_ID" : "[TableID] IS NULL"
                     );
 
                 AECDBA.OleDbCommand cmd = null;
@@ -1048,7 +1043,8 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
                 {
                     // query to see if a ColumnDisplay record exists for this table
                     cmd = new AECDBA.OleDbCommand(query, Connection);
-                    cmd.Parameters.Add(param_tableID);
+                    if(tableID > 0)
+                        cmd.Parameters.Add(param_tableID);
                     cmd.Parameters.Add(param_globalName);
 
                     reader = cmd.ExecuteReader(CommandBehavior.SingleRow);
@@ -1147,7 +1143,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
 
         /// <summary>
         /// Only table-specific entries can match, because "TableID = n" never matches a null
-        /// TableID. The method always returns true, and errors are swallowed.
+        /// TableID. A failed delete gives false.
         /// </summary>
         public bool DeleteColumnDisplayRecord(int tableID, string globalName) 
         {
@@ -1167,6 +1163,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
             }
             catch
             {
+                return false;
             }
 
             return true;

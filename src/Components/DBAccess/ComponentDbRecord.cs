@@ -30,8 +30,8 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
             paramCollection.AddWithValue(GetFieldName(Field.Description), component.Description);
             paramCollection.AddWithValue(GetFieldName(Field.Author), component.Author);
             paramCollection.AddWithValue(GetFieldName(Field.URL), component.Url);
-            // DateTime.MinValue marks an unset creation date and is stored as DBNull. GetComponent
-            // maps DBNull back to MinValue, so the round trip keeps the date unset.
+            // DateTime.MinValue marks an unset date and is stored as DBNull. GetComponent maps
+            // DBNull back to MinValue, so the round trip keeps the date unset.
             if (component.DateCreated == DateTime.MinValue)
             {
                 paramCollection.AddWithValue(GetFieldName(Field.DateCreated), DBNull.Value);
@@ -41,9 +41,14 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
                 paramCollection.AddWithValue(GetFieldName(Field.DateCreated), component.DateCreated);
             }
 
-            // DateModified is always written as given. A MinValue here is stored as a real date,
-            // not as null.
-            paramCollection.AddWithValue(GetFieldName(Field.DateModified), component.DateModified);
+            if (component.DateModified == DateTime.MinValue)
+            {
+                paramCollection.AddWithValue(GetFieldName(Field.DateModified), DBNull.Value);
+            }
+            else
+            {
+                paramCollection.AddWithValue(GetFieldName(Field.DateModified), component.DateModified);
+            }
             paramCollection.AddWithValue(GetFieldName(Field.TableName), component.TableName);
             paramCollection.AddWithValue(GetFieldName(Field.Keynote), component.KeynoteKey);
             paramCollection.AddWithValue(GetFieldName(Field.SubComponentKey), component.SubComponentKey);

@@ -273,8 +273,8 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
 
         /// <summary>
         /// With both flags false, the raw row is returned under its global names. Otherwise the
-        /// keys become local names and hidden columns may be dropped. Null means the component, row
-        /// or column info was not found.
+        /// keys become local names when useLocalNames is set, and hidden columns are dropped when
+        /// excludeHiddenColumns is set. Null means the component, row or column info was not found.
         /// </summary>
         public MapStringToObj GetComponentSizeMappedData(
             int tableID, int rowID, bool useLocalNames, bool excludeHiddenColumns)
@@ -326,7 +326,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
                 }
                 else if (!columnData.IsHidden || !excludeHiddenColumns)
                 {
-                    String localName = columnData.LocalName;
+                    String localName = useLocalNames ? columnData.LocalName : globalName;
                     if (localName != null)
                     {
                         dataMap.Add(localName, value);
@@ -514,7 +514,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
                             String localName = reader.GetString(1);
 
                             // A null Hidden value would throw here. The catch below passes that to
-                            // HandleException, and the method still returns true.
+                            // HandleException, and the method returns false.
                             bool forceHidden = reader.GetBoolean(2);
                             data.Add(
                                 globalName.ToUpper(), 
@@ -531,6 +531,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
             catch (System.SystemException e)
             {
                 db.HandleException(e);
+                return false;
             }
             finally
             {

@@ -232,13 +232,13 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
             dataSetChanges = dataSet.GetChanges();
 
             // On failure nothing is accepted, leaving the pending changes in place for another
-            // attempt.
+            // attempt, and null is returned so that nothing is committed.
             if (continueProcess)
                 dataSet.AcceptChanges();
 
             // The returned set is a detached copy, so it can still be passed to Commit after the
             // original has accepted its changes.
-            return dataSetChanges;
+            return continueProcess ? dataSetChanges : null;
         }
 
 
