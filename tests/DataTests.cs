@@ -27,14 +27,14 @@ namespace Autodesk.ADT.AecDtlDbLib.Tests
             DtlObjectCollection oldItems = new DtlObjectCollection();
             DtlObjectCollection newItems = new DtlObjectCollection();
             oldItems.AddRange(new[] { Keynote(0, "root"), Keynote(1, "one"), Keynote(2, "two"), Keynote(3, "three") });
-            newItems.AddRange(new[] { Keynote(4, "four"), Keynote(2, "two, changed"), Keynote(1, "one") });
+            newItems.AddRange(new[] { Keynote(4, "four"), Keynote(2, "two, changed"), Keynote(1, "one"), Keynote(0, "new"), Keynote(0, "new too") });
             DtlObjectCollection added = new DtlObjectCollection();
             DtlObjectCollection modified = new DtlObjectCollection();
             DtlObjectCollection deleted = new DtlObjectCollection();
 
             Assert.True(oldItems.DiffData(newItems, added, modified, deleted));
 
-            Assert.Equal(new[] { 4 }, Ids(added));
+            Assert.Equal(new[] { 0, 0, 4 }, Ids(added));
             Assert.Equal(new[] { 2 }, Ids(modified));
             Assert.Equal("two, changed", ((Keynote)modified[0]).Note);
             Assert.Equal(new[] { 3 }, Ids(deleted));

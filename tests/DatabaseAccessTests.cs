@@ -87,6 +87,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Tests
             DataBaseAccessManagerBase db = Open(TestDatabase.CreateComponentDb());
             SizeTableColumnInfoContainer columns = new SizeTableColumnInfoContainer();
             columns.Add(new TableColumnInfo("LENGTH", "DBTYPE_R8", false));
+            columns.Add(new TableColumnInfo("MADE", "DBTYPE_DATE", false));
 
             Assert.True(db.CreateNewTable("Bolts", columns));
             Assert.True(db.CreateNewTable("Nuts", columns));
@@ -131,6 +132,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Tests
             Assert.Null(db.GetColumnNames("Nothing"));
             Assert.Empty(db.GetColumnInfo("Nothing").TableColumnInfo);
             Assert.Null(db.GetScalar("SELECT [ID] FROM [Units]"));
+            Assert.Equal(0, db.GetMaxID("Nothing"));
             Assert.Null(db.GetSingleRowData("SELECT [ID] FROM [Units]"));
             Assert.Throws<ArgumentException>(() => db.CreateNewTable("Empty", new ColumnDataContainer()));
         }

@@ -156,7 +156,10 @@ namespace Autodesk.ADT.AecDtlDbLib.Tests
             roofs.GroupObject = group;
             graph.RootNode.ChildNodes.Add(roofs);
             Assert.True(graph.FindLeafNode("A2").MoveNode(graph.FindGroupNode(2)));
-            Assert.True(graph.FindGroupNode("Frames").DetachNode());
+            DataGraphGroupNode frames = graph.FindGroupNode("Frames");
+            Assert.True(frames.DetachNode());
+            Assert.False(frames.MoveNode(walls));
+            Assert.Equal(-1, frames.TaggedObject.ParentGroupId);
 
             DataTreeOutputDataCache changes = graph.GetModifiedData();
             Assert.Equal(new[] { 2 }, changes.ModifiedLeafObjects.Cast<DtlObject>().Select(o => o.Id));

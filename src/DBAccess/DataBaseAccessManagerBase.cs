@@ -394,8 +394,8 @@ namespace Autodesk.ADT.AecDtlDbLib.DBAccess
 
 				object maxIdObject = GetScalar(string.Format("SELECT MAX([ID]) FROM [{0}]", tableName));
 				// An empty table gives DBNull and maps to 0, so new ids can start from GetMaxID +
-				// 1.
-				return (maxIdObject is DBNull) ? (int)0 : (int)maxIdObject;
+				// 1. A failed query gives null, reported by GetScalar, and maps to 0 as well.
+				return (maxIdObject == null || maxIdObject is DBNull) ? (int)0 : (int)maxIdObject;
 			}
 
 			public bool CreateNewTable(string tableName, ColumnDataContainer columnInfo)
@@ -415,18 +415,17 @@ namespace Autodesk.ADT.AecDtlDbLib.DBAccess
 					// Uppercased here so lookup is case-insensitive; AppendColumns uses the type
 					// as given.
 					string type = colInfo.type.ToUpper();
-					// An unmapped type makes the concatenation yield a column with no type, since
-					// the string is never null here.
-					string columnString = "[" + name + "] " + (string)this.columnTypeMapping[type];
+					// A column of an unmapped type is left out.
+					string columnString = this.columnTypeMapping[type] == null ? null : "[" + name + "] " + this.columnTypeMapping[type];
 					if(columnString != null)
 					{
 						if(type == "DBTYPE_WVARCHAR" )
 							columnString += string.Format(" ({0})", DataBaseAccessManagerBase.DefaultTextFieldLength.ToString());
 						if(colInfo.required)
 							columnString += " NOT NULL";
-						createCmdString.Append(columnString);
-						if(i < columnInfolist.GetLength(0) - 1)
+						if(createCmdString[createCmdString.Length - 1] != '(')
 							createCmdString.Append(",");
+						createCmdString.Append(columnString);
 					}
 				}
 				createCmdString.Append(")");
@@ -473,14 +472,13 @@ namespace Autodesk.ADT.AecDtlDbLib.DBAccess
 						{
 							OleDbCommand alterCmd = new OleDbCommand(alterCmdString, connection);
 							alterCmd.ExecuteNonQuery();
+							// Only a column that ALTER TABLE added is recorded.
+							addedColumnNames.Add(columnName);
 						}
 						catch(System.SystemException e)
 						{
 							HandleException(e);
 						}
-						// The column is recorded even when ALTER TABLE failed, so the list holds
-						// attempted names, not confirmed ones.
-						addedColumnNames.Add(columnName);
 					}
 				}
 				return (addedColumnNames.Count > 0);
@@ -584,8 +582,9 @@ namespace Autodesk.ADT.AecDtlDbLib.DBAccess
 					}
 
 				}
-				catch(Exception )
+				catch(SystemException e)
 				{
+					HandleException(e);
 				}
 
 				return tableExists;

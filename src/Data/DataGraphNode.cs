@@ -111,6 +111,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Data
       }
       catch (SystemException)
       {
+        return false;
       }
       return true;
     }
@@ -130,13 +131,12 @@ namespace Autodesk.ADT.AecDtlDbLib.Data
       if (originalParentGroupNode == targetGroupNode)
         return true;
 
-      this.TaggedObject.ParentGroupId = targetGroupNode.TaggedObjectID;
-
       // DetachNode resets ParentGroupId to -1, and AttachNode sets it again from the target group,
       // so the id ends up matching the target only when both steps succeed.
       bool success = DetachNode();
       if (success)
       {
+        this.TaggedObject.ParentGroupId = targetGroupNode.TaggedObjectID;
         this.ParentNode = targetGroupNode;
         success = AttachNode(targetGroupNode);
       }

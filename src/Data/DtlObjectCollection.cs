@@ -50,9 +50,12 @@ namespace Autodesk.ADT.AecDtlDbLib.Data
 			//Copy the list and finding the differences
 			foreach(DtlObject db1 in objectCollecion)
 			{
-				// Ids must be unique in the new collection, since a duplicate key makes
-				// SortedList.Add throw.
-				theItems.Add( db1.Id, db1 ) ;
+				// Unsaved items still have id 0 and are new; other ids must be unique in the new
+				// collection, since a duplicate key makes SortedList.Add throw.
+				if(db1.Id == 0)
+					newItems.Add(db1);
+				else
+					theItems.Add( db1.Id, db1 ) ;
 			}
 
 			foreach(DtlObject db2 in this)
