@@ -48,7 +48,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Tests
             Assert.Null(db.GetKeynoteGroup(9));
             Assert.Equal("Frames", db.GetKeynoteParentGroup(4).Name);
 
-            StringDictionary notes = db.GetkeynoteDict(new StringCollection { "A2", " ", "D1", "Z9" });
+            StringDictionary notes = db.GetkeynoteDict(new StringCollection { "A2", " ", "D1", "Z9", "a2" });
             Assert.Equal(2, notes.Count);
             Assert.Equal("Door one", notes["D1"]);
         }
@@ -61,6 +61,8 @@ namespace Autodesk.ADT.AecDtlDbLib.Tests
                 "INSERT INTO [Groups] VALUES (1, 0, 'A2', 'Group A2');" +
                 "INSERT INTO [Keynotes] VALUES (1, 1, 'A2', 'Other two'), (2, 1, 'B1', 'Bee one');");
             KeynoteFinder finder = new KeynoteFinder();
+            finder.DbList.Add(first);
+            Assert.Equal(0, new KeynoteFinder().DbCount);
             finder.DbList = new StringCollection { Path.Combine(Path.GetTempPath(), "missing.db"), first, second };
 
             Keynote keynote = (Keynote)finder.Find("A2", KeynoteDbSearchOption.KeynotesOnly);
@@ -85,9 +87,11 @@ namespace Autodesk.ADT.AecDtlDbLib.Tests
         public void KeynoteDictionary_KeepsTheNotesOfTheKeysInUse()
         {
             KeynoteDictionary dictionary = new KeynoteDictionary();
+            Assert.Null(dictionary.GetNote("A2"));
             dictionary.DBList = new StringCollection { TestDatabase.CreateKeynoteDb(Seed) };
 
-            Assert.True(dictionary.UpdateDictionary(new StringCollection { "A2", "D1" }));
+            Assert.True(dictionary.UpdateDictionary(new StringCollection { "a2", "D1" }));
+            Assert.True(dictionary.UpdateDictionary(new StringCollection { "a2", "D1" }));
             Assert.Equal("Wall two", dictionary.GetNote("A2"));
             Assert.True(dictionary.UpdateDictionary(new StringCollection { "D1" }));
             Assert.Null(dictionary.GetNote("A2"));
@@ -116,7 +120,8 @@ namespace Autodesk.ADT.AecDtlDbLib.Tests
         [Fact]
         public void Tree_IsBuiltInSortedOrder_AndFoundByIdAndKey()
         {
-            KeynoteDbManager db = Open(TestDatabase.CreateKeynoteDb(Seed + "INSERT INTO [Keynotes] VALUES (5, 2, 'Walls', 'Note of the walls group');"));
+            KeynoteDbManager db = Open(TestDatabase.CreateKeynoteDb(Seed + "INSERT INTO [Keynotes] VALUES (5, 2, 'Walls', 'Note of the walls group');" +
+                "UPDATE [Groups] SET [Description] = NULL WHERE [ID] = 1;"));
             db.SaveKeySortMask(new KeysortTemplateStringCollection { "[?][#...#]" });
             KeynoteGraph graph = BuildGraph(db);
 

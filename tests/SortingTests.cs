@@ -47,6 +47,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Tests
         [InlineData("B-123", 1, "B-|123")]
         [InlineData("AB12", 1, "AB|12")]
         [InlineData("B-1A", 2, "B-1A")]
+        [InlineData("B-", 2, "B-")]
         public void KeynoteKeyParser_UsesTheFirstMaskThatTakesTheWholeKey(string key, int maskIndex, string fields)
         {
             KeynoteKeyParser parser = new KeynoteKeyParser(Matrix("[?]{-}[##]", "[?...?][#...#]", "[?...?]"));

@@ -12,7 +12,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes
         /// <summary>
         /// Dictionary used for storing the currently used keynotes, mapped by key.
         /// </summary>
-        StringDictionary dictionary;
+        StringDictionary dictionary = new StringDictionary();
 
         /// <summary>
         /// A Keynote finder object initialised to the same database list as KeynoteDictionary.
@@ -49,8 +49,6 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes
         public void ClearAll()
         {
             keynoteFinder.DbList.Clear();
-            // The dictionary is only created in UpdateDictionary, so calling this before that
-            // throws a NullReferenceException.
             dictionary.Clear();
         }
 
@@ -88,8 +86,10 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes
 
             // Extract the keys that are not present in the keynote table:
             StringCollection _keysNotInDictionary = new StringCollection();
+            StringCollection upperInputKeys = new StringCollection();
             foreach (string curKey in inputKeys)
             {
+                upperInputKeys.Add(curKey.ToUpper());
                 if (!dictionary.ContainsKey(curKey))
                 {
                     _keysNotInDictionary.Add(curKey);
@@ -102,9 +102,8 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes
             while (enumerator.MoveNext())
             {
                 string inDictKey = enumerator.Current as System.String;
-                // Stored keys come back in lower case, and the input keys are expected in upper
-                // case; a key given in mixed case is dropped here each time.
-                if (!inputKeys.Contains(inDictKey.ToUpper())) // Convert the inDictKey to uppercase and then test for presence in the input keys.
+                // Stored keys come back in lower case, so both sides are compared in upper case.
+                if (!upperInputKeys.Contains(inDictKey.ToUpper())) // Convert the inDictKey to uppercase and then test for presence in the input keys.
                 {
                     keysThatAreUnused.Add(inDictKey);
                 }

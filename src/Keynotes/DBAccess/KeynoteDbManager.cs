@@ -422,8 +422,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
 
                 while (reader.Read())
                 {
-                    // Description is read without a null check, so a null Description on a row
-                    // that passes this test throws and ends the pass through HandleException.
+                    // A null Description reads as null.
                     if (!reader.IsDBNull(0) && !reader.IsDBNull(1) && !reader.IsDBNull(2))
                     {
                         KeynoteGroup group = new KeynoteGroup();
@@ -431,7 +430,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
                         group.Id = reader.GetInt32(0);
                         group.ParentGroupId = reader.GetInt32(1);
                         group.Name = reader.GetString(2);
-                        group.Description = reader.GetString(3);
+                        group.Description = reader.IsDBNull(3) ? null : reader.GetString(3);
                         // The group's own Keynote text comes from the Keynotes row whose Key
                         // equals the group name.
                         group.Keynote = reader.IsDBNull(4) ? null : reader.GetString(4);
@@ -473,7 +472,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
                         group.Id = reader.GetInt32(0);
                         group.ParentGroupId = reader.GetInt32(1);
                         group.Name = reader.GetString(2);
-                        group.Description = reader.GetString(3);
+                        group.Description = reader.IsDBNull(3) ? null : reader.GetString(3);
                         group.Keynote = null;
 
                         // ArrayList.Contains is linear, so this pass costs groups times matched
@@ -599,9 +598,9 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
                     // keynote or no text.
                     if (note != null && note.Trim().Length > 0)
                     {
-                        // StringDictionary.Add throws on a duplicate key, so the same key twice in
-                        // the input ends the whole call with an exception.
-                        keynoteDict.Add(key, note);
+                        // The indexer replaces rather than throws, so the same key twice in the
+                        // input gives one entry.
+                        keynoteDict[key] = note;
                     }
                 }
             }

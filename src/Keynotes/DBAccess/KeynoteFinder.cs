@@ -11,7 +11,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
 
 		/// <summary>
 		/// Starts as a shared empty list so DbCount and Find work before any paths are set; the
-		/// setter swaps in a private list before the first write.
+		/// getter and the setter swap in a private list before the first write.
 		/// </summary>
 		private StringCollection	dbList = emptyDbList;
 		static StringCollection		emptyDbList = new StringCollection();
@@ -34,8 +34,16 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
 		/// </summary>
 		public StringCollection DbList
 		{
-			get { return dbList; }
+			get {
+				// A caller may add paths through the getter, so it never hands out the shared list.
+				if (dbList == emptyDbList)
+					dbList = new StringCollection();
+				return dbList;
+			}
 			set { 
+				// Assigning the finder's own list keeps it, since clearing it would empty the value too.
+				if (value == dbList)
+					return;
 				// Replaces the shared static list rather than clearing it, which would otherwise
 				// empty the list seen by every other instance.
 				if (dbList == emptyDbList)
@@ -195,26 +203,32 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
 				Autodesk.Aec.OleDb64.OleDbConnection connection = dbKeynote.EstablishConnection();
 				if(connection != null)
 				{
-					StringDictionary dbDict = dbKeynote.GetkeynoteDict(tmpKeys);
-					if(dbDict != null)
+					try
 					{
-						string[] keyArray = new string[dbDict.Count];
-						dbDict.Keys.CopyTo(keyArray, 0);
-						string[] valueArray = new string[dbDict.Count];
-						dbDict.Values.CopyTo(valueArray, 0);
-
-						for(int i=0; i< dbDict.Count; i++)
+						StringDictionary dbDict = dbKeynote.GetkeynoteDict(tmpKeys);
+						if(dbDict != null)
 						{
-							string key = keyArray[i];
-							string val = valueArray[i];
-							// Removing the found key keeps later databases from supplying a second
-							// value, which would make the Add below throw on a duplicate key.
-							tmpKeys.Remove(key.ToUpper());
-							storedDict.Add(key , val );
+							string[] keyArray = new string[dbDict.Count];
+							dbDict.Keys.CopyTo(keyArray, 0);
+							string[] valueArray = new string[dbDict.Count];
+							dbDict.Values.CopyTo(valueArray, 0);
+
+							for(int i=0; i< dbDict.Count; i++)
+							{
+								string key = keyArray[i];
+								string val = valueArray[i];
+								// Removing the found key keeps later databases from supplying a second
+								// value, which would make the Add below throw on a duplicate key.
+								tmpKeys.Remove(key.ToUpper());
+								storedDict.Add(key , val );
+							}
+							dbDict.Clear();
 						}
-						dbDict.Clear();
 					}
-					dbKeynote.Disconnect();
+					finally
+					{
+						dbKeynote.Disconnect();
+					}
 				}
 			}
 			tmpKeys.Clear();

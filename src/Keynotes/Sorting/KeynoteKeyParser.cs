@@ -83,8 +83,9 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.Sorting
     }
 
     /// <summary>
-    /// Returns the first vector, in matrix order, that consumes the whole trimmed key, so earlier
-    /// masks win when several would fit; returns null when none fits or the key is null.
+    /// Returns the first vector, in matrix order, that consumes the whole trimmed key with all of
+    /// its columns, so earlier masks win when several would fit; returns null when none fits or
+    /// the key is null.
     /// </summary>
     public ParsedInfo ParseKey(String key)
     {
@@ -107,7 +108,8 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.Sorting
         parsedStrings = new StringCollection();
         // ExtractNextField advances the column index itself, by one for a data field and by two
         // when it also consumes a separator.
-        for (int maskVectorIndex = 0; maskVectorIndex < sortMaskMatrix[maskMatrixIndex].Count; )
+        int maskVectorIndex = 0;
+        for (; maskVectorIndex < sortMaskMatrix[maskMatrixIndex].Count; )
         {
           string field = ExtractNextField(ref buffer, maskMatrixIndex, ref maskVectorIndex);
           if (field == null)
@@ -120,9 +122,9 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.Sorting
           parsedStrings.Add(field);
         }
 
-        //  if the key string is empty after parsing, then this vector worked 
+        //  if the key string is empty after parsing all of the columns, then this vector worked
         //  for this key, so save the info and get out
-        if (buffer.Length == 0)
+        if (buffer.Length == 0 && maskVectorIndex == sortMaskMatrix[maskMatrixIndex].Count)
         {
           parsedInfo = new ParsedInfo(maskMatrixIndex, parsedStrings);
           break;
@@ -197,6 +199,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.Sorting
               //  if we are 100% done converting the buffer
               if (buffer.Length == 0)
               {
+                ++maskColumnIndex;
                 return returnString;
               }
               else
