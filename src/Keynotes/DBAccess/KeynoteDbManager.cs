@@ -48,8 +48,8 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
             // the old format.
             try
             {
-                string sb = "SELECT  * FROM [KEYSORTMASK]";
-                OleDbCommand command = new OleDbCommand(sb, Connection);
+                string sql = "SELECT  * FROM [KEYSORTMASK]";
+                OleDbCommand command = new OleDbCommand(sql, Connection);
                 reader = command.ExecuteReader(CommandBehavior.SingleRow);
 
                 return false; // If this query succeeds, then the database is the new format
@@ -73,12 +73,12 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
             // This only adds the KEYSORTMASK table; the Keynotes and Groups tables are left as
             // they are. Running it on a database that already has the table fails and returns
             // false.
-            const string sb = "CREATE TABLE [KEYSORTMASK] ([ID] INT, KEYSORTMASK VARCHAR (50)) ";
+            const string sql = "CREATE TABLE [KEYSORTMASK] ([ID] INT, KEYSORTMASK VARCHAR (50)) ";
 
             // Every failure is swallowed here and reported only through the false return value.
             try
             {
-                OleDbCommand command = new OleDbCommand(sb, Connection);
+                OleDbCommand command = new OleDbCommand(sql, Connection);
                 command.ExecuteNonQuery();
 
                 return true;
@@ -99,11 +99,11 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
             OleDbDataReader reader = null;
 
             // The ID is numeric, so formatting it straight into the SQL needs no quote handling.
-            string sb = string.Format("SELECT [Parent Group], [Key], [Note] FROM Keynotes WHERE ID = {0}", keynoteId.ToString());
+            string sql = string.Format("SELECT [Parent Group], [Key], [Note] FROM Keynotes WHERE ID = {0}", keynoteId.ToString());
 
             try
             {
-                OleDbCommand command = new OleDbCommand(sb, Connection);
+                OleDbCommand command = new OleDbCommand(sql, Connection);
                 reader = command.ExecuteReader(CommandBehavior.SingleRow);
 
                 if (reader.Read())
@@ -166,11 +166,11 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
 
             // Apostrophes in the key are passed through HandleAphostrophesInSQLString so the
             // quoted literal stays intact.
-            string sb = string.Format("SELECT [Parent Group], ID, Note FROM Keynotes WHERE (Key = '{0}');", HandleAphostrophesInSQLString(key));
+            string sql = string.Format("SELECT [Parent Group], ID, Note FROM Keynotes WHERE (Key = '{0}');", HandleAphostrophesInSQLString(key));
 
             try
             {
-                OleDbCommand command = new OleDbCommand(sb, Connection);
+                OleDbCommand command = new OleDbCommand(sql, Connection);
                 reader = command.ExecuteReader(CommandBehavior.SingleRow);
 
                 if (reader.Read())
@@ -227,11 +227,11 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
 
             // Group names are matched exactly as stored; any case handling comes from the
             // database's comparison rules.
-            string sb = string.Format("SELECT ID, Parent, Description FROM Groups WHERE [Group] = '{0}'", HandleAphostrophesInSQLString(group));
+            string sql = string.Format("SELECT ID, Parent, Description FROM Groups WHERE [Group] = '{0}'", HandleAphostrophesInSQLString(group));
 
             try
             {
-                OleDbCommand command = new OleDbCommand(sb, Connection);
+                OleDbCommand command = new OleDbCommand(sql, Connection);
                 reader = command.ExecuteReader(CommandBehavior.SingleRow);
 
                 if (reader.Read())
@@ -289,11 +289,11 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
             KeynoteGroup group = null;
             OleDbDataReader reader = null;
 
-            string sb = string.Format("SELECT Parent, [Group], Description FROM Groups WHERE ID = {0}", groupId.ToString());
+            string sql = string.Format("SELECT Parent, [Group], Description FROM Groups WHERE ID = {0}", groupId.ToString());
 
             try
             {
-                OleDbCommand command = new OleDbCommand(sb, Connection);
+                OleDbCommand command = new OleDbCommand(sql, Connection);
                 reader = command.ExecuteReader(CommandBehavior.SingleRow);
 
                 if (reader.Read())
@@ -351,12 +351,12 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
             KeynoteGroup keynoteGroup = null;
             OleDbDataReader reader = null;
 
-            string sb = string.Format("SELECT Groups.ID, Groups.[Group], Groups.Description FROM Groups WHERE Groups.ID = (Select Keynotes.[Parent Group] From Keynotes WHERE Keynotes.ID = {0});",
+            string sql = string.Format("SELECT Groups.ID, Groups.[Group], Groups.Description FROM Groups WHERE Groups.ID = (Select Keynotes.[Parent Group] From Keynotes WHERE Keynotes.ID = {0});",
                 id.ToString());
 
             try
             {
-                OleDbCommand command = new OleDbCommand(sb, Connection);
+                OleDbCommand command = new OleDbCommand(sql, Connection);
                 // Only the first row is read, so one parent group is expected per keynote.
                 reader = command.ExecuteReader();
 
@@ -413,11 +413,11 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
             OleDbDataReader reader = null;
 
             // Create first select statement
-            string sb = "SELECT Groups.ID, Groups.Parent, Groups.[Group], Groups.Description, Keynotes.Note AS [Note] FROM Groups, Keynotes WHERE (Groups.[Group] =  Keynotes.Key) ORDER BY Groups.ID;";
+            string sql = "SELECT Groups.ID, Groups.Parent, Groups.[Group], Groups.Description, Keynotes.Note AS [Note] FROM Groups, Keynotes WHERE (Groups.[Group] =  Keynotes.Key) ORDER BY Groups.ID;";
 
             try
             {
-                OleDbCommand command = new OleDbCommand(sb, Connection);
+                OleDbCommand command = new OleDbCommand(sql, Connection);
                 reader = command.ExecuteReader();
 
                 while (reader.Read())
@@ -456,11 +456,11 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
 
             // Load group data for groups without keynote data:
             // Create second select statement
-            sb = "SELECT ID, Parent, [Group], Description FROM Groups;";
+            sql = "SELECT ID, Parent, [Group], Description FROM Groups;";
 
             try
             {
-                OleDbCommand command = new OleDbCommand(sb, Connection);
+                OleDbCommand command = new OleDbCommand(sql, Connection);
                 reader = command.ExecuteReader();
 
                 while (reader.Read())
@@ -507,28 +507,28 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
         /// <returns>A collection that contains the returned Keynote table results.</returns>
         public DtlObjectCollection GetAllKeynotes()
         {
-            string sb = "SELECT ID, [Parent Group], Key, Note FROM Keynotes;";
+            string sql = "SELECT ID, [Parent Group], Key, Note FROM Keynotes;";
 
             OleDbDataReader reader = null;
 
             DtlObjectCollection keynotes = new DtlObjectCollection();
             try
             {
-                OleDbCommand command = new OleDbCommand(sb, Connection);
+                OleDbCommand command = new OleDbCommand(sql, Connection);
                 reader = command.ExecuteReader();
 
                 while (reader.Read())
                 {
-                    object[] nonDBNullInfo = null;
+                    object[] rowValues = null;
                     // GetValuesEx fills the whole row at once; DBNull entries are tested by type
                     // below.
-                    reader.GetValuesEx(out nonDBNullInfo);
+                    reader.GetValuesEx(out rowValues);
 
-                    if ((nonDBNullInfo[0] is DBNull) == false && (nonDBNullInfo[1] is DBNull) == false
-                        && (nonDBNullInfo[2] is DBNull) == false)
+                    if ((rowValues[0] is DBNull) == false && (rowValues[1] is DBNull) == false
+                        && (rowValues[2] is DBNull) == false)
                     {
                         // keynote ID of '0' is reserved, and has the group name in place of key index value. It should be ignored here.
-                        System.Int32 id = (System.Int32)nonDBNullInfo[0];
+                        System.Int32 id = (System.Int32)rowValues[0];
 
                         // ID 0 is skipped, as the comment above explains.
                         if (id != 0)
@@ -536,10 +536,10 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
                             Keynote keynote = new Keynote();
 
                             keynote.Id = id;
-                            keynote.ParentGroupId = (System.Int32)nonDBNullInfo[1];
-                            keynote.Key = (System.String)nonDBNullInfo[2];
+                            keynote.ParentGroupId = (System.Int32)rowValues[1];
+                            keynote.Key = (System.String)rowValues[2];
                             // A null note becomes an empty string, so callers never see null here.
-                            keynote.Note = (nonDBNullInfo[3] is DBNull) ? string.Empty : (System.String)nonDBNullInfo[3];
+                            keynote.Note = (rowValues[3] is DBNull) ? string.Empty : (System.String)rowValues[3];
 
                             keynotes.Add(keynote);
                         }
@@ -646,13 +646,13 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
             KeysortTemplateStringCollection templates = new KeysortTemplateStringCollection();
 
             // First load the data:
-            string sb = @"SELECT KEYSORTMASK FROM KEYSORTMASK ORDER BY ID;";
+            string sql = @"SELECT KEYSORTMASK FROM KEYSORTMASK ORDER BY ID;";
 
             OleDbDataReader reader = null;
 
             try
             {
-                OleDbCommand command = new OleDbCommand(sb, Connection);
+                OleDbCommand command = new OleDbCommand(sql, Connection);
                 reader = command.ExecuteReader();
 
                 while (reader.Read())
@@ -705,10 +705,10 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
             int id = 1;
 
             // And now add each line as a new row.
-            string sbTemplate = "INSERT INTO KEYSORTMASK (ID, KEYSORTMASK) VALUES ({0}, '{1}')";
+            string sqlFormat = "INSERT INTO KEYSORTMASK (ID, KEYSORTMASK) VALUES ({0}, '{1}')";
             foreach (string maskTemplate in items)
             {
-                string insertString = string.Format(sbTemplate,
+                string insertString = string.Format(sqlFormat,
                     id.ToString(),
                     Autodesk.ADT.AecDtlDbLib.DBAccess.DataBaseAccessManagerBase.HandleAphostrophesInSQLString(maskTemplate));
 
@@ -763,13 +763,13 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
                     dtlObject.Id = idCount++;
                     try
                     {
-                        const string sbFormat = @"INSERT INTO GROUPS ([ID], [PARENT], [GROUP], [DESCRIPTION]) VALUES ({0}, {1}, '{2}', '{3}');";
+                        const string sqlFormat = @"INSERT INTO GROUPS ([ID], [PARENT], [GROUP], [DESCRIPTION]) VALUES ({0}, {1}, '{2}', '{3}');";
 
-                        string sb = string.Format(sbFormat, dtlObject.Id.ToString(), dtlObject.ParentGroupId.ToString(),
+                        string sql = string.Format(sqlFormat, dtlObject.Id.ToString(), dtlObject.ParentGroupId.ToString(),
                             Autodesk.ADT.AecDtlDbLib.DBAccess.DataBaseAccessManagerBase.HandleAphostrophesInSQLString(dtlObject.Name),
                             Autodesk.ADT.AecDtlDbLib.DBAccess.DataBaseAccessManagerBase.HandleAphostrophesInSQLString(dtlObject.Description));
 
-                        OleDbCommand command = new OleDbCommand(sb, Connection);
+                        OleDbCommand command = new OleDbCommand(sql, Connection);
                         command.ExecuteNonQuery();
                     }
                     catch (SystemException exp)
@@ -806,12 +806,12 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
                     dtlObject.Id = idCount++;
                     try
                     {
-                        const string sbFormat = @"INSERT INTO KEYNOTES ([ID], [PARENT GROUP], [KEY], [NOTE]) VALUES ({0}, {1}, '{2}', '{3}');";
-                        string sb = string.Format(sbFormat, dtlObject.Id.ToString(), dtlObject.ParentGroupId.ToString(),
+                        const string sqlFormat = @"INSERT INTO KEYNOTES ([ID], [PARENT GROUP], [KEY], [NOTE]) VALUES ({0}, {1}, '{2}', '{3}');";
+                        string sql = string.Format(sqlFormat, dtlObject.Id.ToString(), dtlObject.ParentGroupId.ToString(),
                             Autodesk.ADT.AecDtlDbLib.DBAccess.DataBaseAccessManagerBase.HandleAphostrophesInSQLString(dtlObject.Key),
                             Autodesk.ADT.AecDtlDbLib.DBAccess.DataBaseAccessManagerBase.HandleAphostrophesInSQLString(dtlObject.Note));
 
-                        OleDbCommand command = new OleDbCommand(sb, Connection);
+                        OleDbCommand command = new OleDbCommand(sql, Connection);
                         command.ExecuteNonQuery();
                     }
                     catch (SystemException exp)
@@ -836,9 +836,9 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
                         dtlObject.Description = @" ";
                     }
 
-                    const string sbFormat = @"UPDATE GROUPS SET [PARENT] = {0}, [GROUP] = '{1}', [DESCRIPTION] = '{2}' WHERE [ID] = {3};";
+                    const string sqlFormat = @"UPDATE GROUPS SET [PARENT] = {0}, [GROUP] = '{1}', [DESCRIPTION] = '{2}' WHERE [ID] = {3};";
 
-                    string sql = string.Format(sbFormat,
+                    string sql = string.Format(sqlFormat,
                         dtlObject.ParentGroupId.ToString(), Autodesk.ADT.AecDtlDbLib.DBAccess.DataBaseAccessManagerBase.HandleAphostrophesInSQLString(dtlObject.Name),
                         Autodesk.ADT.AecDtlDbLib.DBAccess.DataBaseAccessManagerBase.HandleAphostrophesInSQLString(dtlObject.Description), dtlObject.Id.ToString());
 
@@ -862,8 +862,8 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
                         dtlObject.Note = @" ";
                     }
 
-                    const string sbFormat = @"UPDATE KEYNOTES SET [PARENT GROUP] = {0}, [KEY] = '{1}', [NOTE] = '{2}' WHERE [ID] = {3};";
-                    string sql = string.Format(sbFormat, dtlObject.ParentGroupId.ToString(), Autodesk.ADT.AecDtlDbLib.DBAccess.DataBaseAccessManagerBase.HandleAphostrophesInSQLString(dtlObject.Key),
+                    const string sqlFormat = @"UPDATE KEYNOTES SET [PARENT GROUP] = {0}, [KEY] = '{1}', [NOTE] = '{2}' WHERE [ID] = {3};";
+                    string sql = string.Format(sqlFormat, dtlObject.ParentGroupId.ToString(), Autodesk.ADT.AecDtlDbLib.DBAccess.DataBaseAccessManagerBase.HandleAphostrophesInSQLString(dtlObject.Key),
                         Autodesk.ADT.AecDtlDbLib.DBAccess.DataBaseAccessManagerBase.HandleAphostrophesInSQLString(dtlObject.Note), dtlObject.Id.ToString());
 
                     ExecuteNonQuery(sql);
@@ -877,9 +877,9 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
                 // removes them.
                 foreach (KeynoteGroup dtlObject in dataCache.DeletedGroupObjects)
                 {
-                    const string sbFormat = @"DELETE FROM GROUPS WHERE ([ID] = {0})";
+                    const string sqlFormat = @"DELETE FROM GROUPS WHERE ([ID] = {0})";
 
-                    string sql = string.Format(sbFormat, dtlObject.Id.ToString());
+                    string sql = string.Format(sqlFormat, dtlObject.Id.ToString());
 
                     ExecuteNonQuery(sql);
                 }
@@ -889,9 +889,9 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
             {
                 foreach (Keynote dtlObject in dataCache.DeletedLeafObjects)
                 {
-                    const string sbFormat = @"DELETE FROM KEYNOTES WHERE ([ID] = {0})";
+                    const string sqlFormat = @"DELETE FROM KEYNOTES WHERE ([ID] = {0})";
 
-                    string sql = string.Format(sbFormat, dtlObject.Id.ToString());
+                    string sql = string.Format(sqlFormat, dtlObject.Id.ToString());
 
                     ExecuteNonQuery(sql);
                 }
@@ -917,11 +917,11 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
             // Store the group ID's that we find, as well as their parent groups:
             System.Collections.SortedList collection = new System.Collections.SortedList();
 
-            string sb = @"SELECT [ID], [Parent] FROM [Groups];";
+            string sql = @"SELECT [ID], [Parent] FROM [Groups];";
 
             try
             {
-                OleDbCommand command = new OleDbCommand(sb, Connection);
+                OleDbCommand command = new OleDbCommand(sql, Connection);
                 reader = command.ExecuteReader();
 
                 while (reader.Read())
@@ -944,13 +944,13 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
             }
 
             // Now that we have all of the group ID's and parent IDs, go through them and look for parents that are not defined explicitly.
-            System.Collections.ArrayList removedKeysCounter = new System.Collections.ArrayList();
+            System.Collections.ArrayList removedKeys = new System.Collections.ArrayList();
             // Repeats until no group is removed, so removing a parent also removes its children in
             // later rounds. A root group whose parent ID is not itself in the table is deleted as
             // well.
             while (true)
             {
-                removedKeysCounter.Clear();
+                removedKeys.Clear();
 
                 for (int j = 0; j < collection.Count; ++j)
                 {
@@ -961,26 +961,26 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
                     // parent is another row in this table.
                     if (!collection.Contains(parentKey))
                     {
-                        removedKeysCounter.Add(key);
+                        removedKeys.Add(key);
                     }
                 }
 
-                if (removedKeysCounter.Count == 0)
+                if (removedKeys.Count == 0)
                 {
                     break;
                 }
                 else
                 {
                     // Remove the items and delete them from the database.
-                    foreach (int key in removedKeysCounter)
+                    foreach (int key in removedKeys)
                     {
                         // Removing after the scan keeps the indexes used by GetKey valid during
                         // the loop.
                         collection.Remove(key);
 
-                        string dmlasql = string.Format(@"DELETE FROM [GROUPS] WHERE ([ID] = {0})", key.ToString());
+                        string deleteSql = string.Format(@"DELETE FROM [GROUPS] WHERE ([ID] = {0})", key.ToString());
 
-                        ExecuteNonQuery(dmlasql);
+                        ExecuteNonQuery(deleteSql);
                     }
                 }
             }
@@ -994,13 +994,13 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
             OleDbDataReader reader = null;
 
             // First, determine the group ID's that do exist:
-            string sb = @"SELECT [ID] FROM [Groups] ORDER BY [ID];";
+            string sql = @"SELECT [ID] FROM [Groups] ORDER BY [ID];";
 
             System.Collections.ArrayList groupIDs = new System.Collections.ArrayList();
 
             try
             {
-                OleDbCommand command = new OleDbCommand(sb, Connection);
+                OleDbCommand command = new OleDbCommand(sql, Connection);
                 reader = command.ExecuteReader();
                 while (reader.Read())
                 {
@@ -1021,10 +1021,10 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
             }
 
             // Now find all of the ID's in the Keynote table that point to non-existent parents:
-            string asSQL = @"SELECT DISTINCT [Parent Group] FROM [Keynotes]";
+            string parentGroupSql = @"SELECT DISTINCT [Parent Group] FROM [Keynotes]";
             try
             {
-                OleDbCommand command = new OleDbCommand(asSQL, Connection);
+                OleDbCommand command = new OleDbCommand(parentGroupSql, Connection);
                 reader = command.ExecuteReader();
                 while (reader.Read())
                 {
@@ -1035,10 +1035,10 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
                     if (!groupIDs.Contains(parentGroup))
                     {
                         // Delete this key:
-                        string SQLasql = string.Format(@"DELETE FROM [KEYNOTES] WHERE ([Parent Group] = {0})", parentGroup.ToString());
+                        string deleteSql = string.Format(@"DELETE FROM [KEYNOTES] WHERE ([Parent Group] = {0})", parentGroup.ToString());
 
                         // Rows are deleted while this reader is still open on the same table.
-                        ExecuteNonQuery(SQLasql);
+                        ExecuteNonQuery(deleteSql);
                     }
                 }
             }
@@ -1083,14 +1083,14 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
                 if (keynotes != null)
                 {
                     KeynoteKeyParser keyParser = new KeynoteKeyParser(sortMaskMatrix);
-                    foreach (Keynote curKey in keynotes)
+                    foreach (Keynote keynote in keynotes)
                     {
                         // Determine the sort information from the current keys:
-                        KeynoteKeyParser.ParsedInfo info = keyParser.ParseKey(curKey.Key);
+                        KeynoteKeyParser.ParsedInfo info = keyParser.ParseKey(keynote.Key);
 
                         // Sort data is computed once here, so the comparer does not parse keys
                         // again while sorting.
-                        curKey.SortInfo = KeynoteSortData.Create(info.MaskVectorIndex, info.KeynoteKeyFields);
+                        keynote.SortInfo = KeynoteSortData.Create(info.MaskVectorIndex, info.KeynoteKeyFields);
                     }
                 }
                 else
