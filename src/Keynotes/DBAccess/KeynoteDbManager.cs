@@ -528,7 +528,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
                         && (rowValues[2] is DBNull) == false)
                     {
                         // keynote ID of '0' is reserved, and has the group name in place of key index value. It should be ignored here.
-                        System.Int32 id = (System.Int32)rowValues[0];
+                        int id = (int)rowValues[0];
 
                         // ID 0 is skipped, as the comment above explains.
                         if (id != 0)
@@ -536,10 +536,10 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
                             Keynote keynote = new Keynote();
 
                             keynote.Id = id;
-                            keynote.ParentGroupId = (System.Int32)rowValues[1];
-                            keynote.Key = (System.String)rowValues[2];
+                            keynote.ParentGroupId = (int)rowValues[1];
+                            keynote.Key = (string)rowValues[2];
                             // A null note becomes an empty string, so callers never see null here.
-                            keynote.Note = (rowValues[3] is DBNull) ? string.Empty : (System.String)rowValues[3];
+                            keynote.Note = (rowValues[3] is DBNull) ? string.Empty : (string)rowValues[3];
 
                             keynotes.Add(keynote);
                         }
@@ -710,7 +710,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
             {
                 string insertString = string.Format(sqlFormat,
                     id.ToString(),
-                    Autodesk.ADT.AecDtlDbLib.DBAccess.DataBaseAccessManagerBase.HandleAphostrophesInSQLString(maskTemplate));
+                    HandleAphostrophesInSQLString(maskTemplate));
 
                 OleDbCommand command = new OleDbCommand(insertString, Connection);
                 command.ExecuteNonQuery();
@@ -726,7 +726,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
         /// </summary>
         /// <param name="dataCache">Data cached output by the tree.</param>
         /// <returns>True if it succeeds.</returns>
-        public bool SubmitDataTreeChangesToDatabase(Data.DataTreeOutputDataCache dataCache)
+        public bool SubmitDataTreeChangesToDatabase(DataTreeOutputDataCache dataCache)
         {
             if (dataCache == null)
             {
@@ -766,8 +766,8 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
                         const string sqlFormat = @"INSERT INTO GROUPS ([ID], [PARENT], [GROUP], [DESCRIPTION]) VALUES ({0}, {1}, '{2}', '{3}');";
 
                         string sql = string.Format(sqlFormat, dtlObject.Id.ToString(), dtlObject.ParentGroupId.ToString(),
-                            Autodesk.ADT.AecDtlDbLib.DBAccess.DataBaseAccessManagerBase.HandleAphostrophesInSQLString(dtlObject.Name),
-                            Autodesk.ADT.AecDtlDbLib.DBAccess.DataBaseAccessManagerBase.HandleAphostrophesInSQLString(dtlObject.Description));
+                            HandleAphostrophesInSQLString(dtlObject.Name),
+                            HandleAphostrophesInSQLString(dtlObject.Description));
 
                         OleDbCommand command = new OleDbCommand(sql, Connection);
                         command.ExecuteNonQuery();
@@ -808,8 +808,8 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
                     {
                         const string sqlFormat = @"INSERT INTO KEYNOTES ([ID], [PARENT GROUP], [KEY], [NOTE]) VALUES ({0}, {1}, '{2}', '{3}');";
                         string sql = string.Format(sqlFormat, dtlObject.Id.ToString(), dtlObject.ParentGroupId.ToString(),
-                            Autodesk.ADT.AecDtlDbLib.DBAccess.DataBaseAccessManagerBase.HandleAphostrophesInSQLString(dtlObject.Key),
-                            Autodesk.ADT.AecDtlDbLib.DBAccess.DataBaseAccessManagerBase.HandleAphostrophesInSQLString(dtlObject.Note));
+                            HandleAphostrophesInSQLString(dtlObject.Key),
+                            HandleAphostrophesInSQLString(dtlObject.Note));
 
                         OleDbCommand command = new OleDbCommand(sql, Connection);
                         command.ExecuteNonQuery();
@@ -839,8 +839,8 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
                     const string sqlFormat = @"UPDATE GROUPS SET [PARENT] = {0}, [GROUP] = '{1}', [DESCRIPTION] = '{2}' WHERE [ID] = {3};";
 
                     string sql = string.Format(sqlFormat,
-                        dtlObject.ParentGroupId.ToString(), Autodesk.ADT.AecDtlDbLib.DBAccess.DataBaseAccessManagerBase.HandleAphostrophesInSQLString(dtlObject.Name),
-                        Autodesk.ADT.AecDtlDbLib.DBAccess.DataBaseAccessManagerBase.HandleAphostrophesInSQLString(dtlObject.Description), dtlObject.Id.ToString());
+                        dtlObject.ParentGroupId.ToString(), HandleAphostrophesInSQLString(dtlObject.Name),
+                        HandleAphostrophesInSQLString(dtlObject.Description), dtlObject.Id.ToString());
 
                     // Objects with a blank name are skipped above, so their edits are not saved.
                     ExecuteNonQuery(sql);
@@ -863,8 +863,8 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
                     }
 
                     const string sqlFormat = @"UPDATE KEYNOTES SET [PARENT GROUP] = {0}, [KEY] = '{1}', [NOTE] = '{2}' WHERE [ID] = {3};";
-                    string sql = string.Format(sqlFormat, dtlObject.ParentGroupId.ToString(), Autodesk.ADT.AecDtlDbLib.DBAccess.DataBaseAccessManagerBase.HandleAphostrophesInSQLString(dtlObject.Key),
-                        Autodesk.ADT.AecDtlDbLib.DBAccess.DataBaseAccessManagerBase.HandleAphostrophesInSQLString(dtlObject.Note), dtlObject.Id.ToString());
+                    string sql = string.Format(sqlFormat, dtlObject.ParentGroupId.ToString(), HandleAphostrophesInSQLString(dtlObject.Key),
+                        HandleAphostrophesInSQLString(dtlObject.Note), dtlObject.Id.ToString());
 
                     ExecuteNonQuery(sql);
                 }
