@@ -529,8 +529,6 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
                     {
                         // keynote ID of '0' is reserved, and has the group name in place of key index value. It should be ignored here.
                         int id = (int)rowValues[0];
-
-                        // ID 0 is skipped, as the comment above explains.
                         if (id != 0)
                         {
                             Keynote keynote = new Keynote();
@@ -1071,8 +1069,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
 
                 // Create the group nodes:
                 DtlObjectCollection keynoteGroups = GetAllGroups();
-                // GetAllGroups never returns null in the code shown, so this guard never ends the
-                // method.
+                // GetAllGroups never returns null, so this guard never ends the method.
                 if (keynoteGroups == null)
                 {
                     return null;
