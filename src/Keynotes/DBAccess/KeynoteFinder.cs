@@ -1,4 +1,6 @@
 using System.Collections.Specialized;
+using Autodesk.ADT.AecDtlDbLib.Data;
+using Autodesk.Aec.OleDb64;
 
 namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
 {
@@ -84,7 +86,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
 			{
 				if (index < 0 || index >= DbCount)
 					return null;
-				return dbList[index] as string;
+				return dbList[index];
 			}
 
 			/// <summary>
@@ -98,7 +100,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
 			/// some have more entries in yhe KeynotesGroup database than others.</param>
 			/// <returns>Returns the first dtlObject that matches the search string.
 			/// If no object is found the function returns null.</returns>
-		public Autodesk.ADT.AecDtlDbLib.Data.DtlObject Find(string key, KeynoteDbSearchOption searchOptions)
+		public DtlObject Find(string key, KeynoteDbSearchOption searchOptions)
 		{
 			if (key == null)
 				return null;
@@ -111,13 +113,13 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
 			// priority over later ones.
 			foreach(string sdb in dbList)
 			{
-				Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess.KeynoteDbManager dbKeynote = new  KeynoteDbManager(sdb);
+				KeynoteDbManager dbKeynote = new KeynoteDbManager(sdb);
 				// A database that cannot be opened or has no Fingerprint row with ID 1 is skipped
 				// silently and the search moves on.
 				if(dbKeynote.EstablishConnection() != null)
 				{
-					Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess.Keynote keynote = null;
-					Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess.KeynoteGroup group = null;
+					Keynote keynote = null;
+					KeynoteGroup group = null;
 
 					switch (searchOptions)
 					{
@@ -175,7 +177,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
 			if(dbList.Count == 0)
 				return null;
 
-			StringCollection tmpKeys = new StringCollection();
+			StringCollection unresolvedKeys = new StringCollection();
 
 			// In the case of the POMS databases the tables are uppercased for all id.
 			for (int i = 0; i < keys.Count; i++)
@@ -189,9 +191,9 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
 					continue;
 				if(key.Length == 0)
 					continue;
-				tmpKeys.Add(key);
+				unresolvedKeys.Add(key);
 			}
-			if(tmpKeys.Count == 0)
+			if(unresolvedKeys.Count == 0)
 				return new StringDictionary();
 
 			StringDictionary storedDict = new StringDictionary();
@@ -199,13 +201,13 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
 			// earlier database is not looked up again later.
 			foreach(string sdb in dbList)
 			{
-				Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess.KeynoteDbManager dbKeynote = new  KeynoteDbManager(sdb);
-				Autodesk.Aec.OleDb64.OleDbConnection connection = dbKeynote.EstablishConnection();
+				KeynoteDbManager dbKeynote = new KeynoteDbManager(sdb);
+				OleDbConnection connection = dbKeynote.EstablishConnection();
 				if(connection != null)
 				{
 					try
 					{
-						StringDictionary dbDict = dbKeynote.GetkeynoteDict(tmpKeys);
+						StringDictionary dbDict = dbKeynote.GetkeynoteDict(unresolvedKeys);
 						if(dbDict != null)
 						{
 							string[] keyArray = new string[dbDict.Count];
@@ -219,7 +221,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
 								string val = valueArray[i];
 								// Removing the found key keeps later databases from supplying a second
 								// value, which would make the Add below throw on a duplicate key.
-								tmpKeys.Remove(key.ToUpper());
+								unresolvedKeys.Remove(key.ToUpper());
 								storedDict.Add(key , val );
 							}
 							dbDict.Clear();
@@ -231,7 +233,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.DBAccess
 					}
 				}
 			}
-			tmpKeys.Clear();
+			unresolvedKeys.Clear();
 			return storedDict;
 		}
 
