@@ -259,8 +259,7 @@ namespace Autodesk.ADT.AecDtlDbLib.DBAccess
 				// Reset first so a failed connection leaves DBGuid empty instead of holding the
 				// previous database's GUID.
 				dbGuid = string.Empty;
-				OleDbConnection openConnection = null;
-				openConnection = Connect();
+				OleDbConnection openConnection = Connect();
 				if(openConnection == null)
 					return null;
 
@@ -298,7 +297,7 @@ namespace Autodesk.ADT.AecDtlDbLib.DBAccess
 						for (int i=0; i < myReader.FieldCount; i++) 
 						{	
 							object value = myReader.IsDBNull(i) ? null : myReader.GetValue(i) ;
-							resultData.Add(myReader.GetName(i).ToString(), value);
+							resultData.Add(myReader.GetName(i), value);
 						}
 					}
 				}
@@ -395,7 +394,7 @@ namespace Autodesk.ADT.AecDtlDbLib.DBAccess
 				object maxIdObject = GetScalar(string.Format("SELECT MAX([ID]) FROM [{0}]", tableName));
 				// An empty table gives DBNull and maps to 0, so new ids can start from GetMaxID +
 				// 1. A failed query gives null, reported by GetScalar, and maps to 0 as well.
-				return (maxIdObject == null || maxIdObject is DBNull) ? (int)0 : (int)maxIdObject;
+				return (maxIdObject == null || maxIdObject is DBNull) ? 0 : (int)maxIdObject;
 			}
 
 			public bool CreateNewTable(string tableName, ColumnDataContainer columnInfo)
@@ -458,7 +457,7 @@ namespace Autodesk.ADT.AecDtlDbLib.DBAccess
 				addedColumnNames.Clear();
 				foreach(TableColumnInfo colInfo in newColumnsInfo.TableColumnInfo)
 				{
-					string columnString = (string)this.columnTypeMapping[colInfo.type];
+					string columnString = this.columnTypeMapping[colInfo.type];
 					if(columnString != null)
 					{
 						if(colInfo.type == "DBTYPE_WVARCHAR")
