@@ -104,7 +104,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
         {
             // Set to false only by the catch, so any exception during fill turns the result into
             // null.
-            bool _ReturnVal = true;
+            bool returnValue = true;
             // Clear runs before the argument guards, so even a call that throws leaves this
             // instance empty rather than holding the previous table.
             Clear();
@@ -195,12 +195,12 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
             }
             catch (SystemException e)
             {
-                _ReturnVal = false;
+                returnValue = false;
                 dbManager.HandleException(e);
                 this.Clear();
             }
 
-            return _ReturnVal == false ? null : dataSet;
+            return returnValue == false ? null : dataSet;
         }
 
         
@@ -257,7 +257,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
             OleDbCommand insertCmd;
             OleDbCommand deleteCmd;
 
-            bool _ReturnVal = true;
+            bool returnValue = true;
 
             // Begin transaction
             OleDbTransaction transaction = null;
@@ -297,10 +297,10 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
                 if (transaction != null)
                     transaction.Rollback();
                 dbManager.HandleException(e);
-                _ReturnVal = false;
+                returnValue = false;
             }
 
-            return _ReturnVal;
+            return returnValue;
         }
 
 
@@ -330,9 +330,8 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
         private bool UpdateIDwithMaxID(DataSet ds)
         {
             UtilityClass.GuardAgainstNullArguments("ds", ds);
-            var nonNullDataSet = ds;
 
-            DataTableCollection dtc = nonNullDataSet.Tables;
+            DataTableCollection dtc = ds.Tables;
 
             // Exactly one table is expected; any other count stops processing before IDs are
             // given.
@@ -344,12 +343,12 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
                 return true;
 
             // Returns 0 for an empty table, so the first new row gets NewStartId.
-            int _id = GetMaxId();
+            int id = GetMaxId();
 
-            if (_id < 0)
+            if (id < 0)
                 return false;
 
-            bool _ReturnVal = true;
+            bool returnValue = true;
 
             try
             {
@@ -357,24 +356,24 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
                 {
                     // Example: with a maximum of 120 the first new row gets 100000; with a maximum
                     // of 100005 the rows get 100006, 100007 and so on.
-                    if (_id < NewStartId)
-                        _id = NewStartId;
+                    if (id < NewStartId)
+                        id = NewStartId;
                     else
-                        _id++;
+                        id++;
 
                     added[i].BeginEdit();
-                    added[i]["ID"] = _id;
+                    added[i][SizeTableColumnInfoContainer.ID] = id;
                     added[i].EndEdit();
                 }
             }
             catch (SystemException e)
             {
-                _ReturnVal = false;
+                returnValue = false;
 
                 dbManager.HandleException(e);
             }
 
-            return _ReturnVal;
+            return returnValue;
         }
 
 
@@ -384,9 +383,8 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
         private bool UpdateDirtyFlag(DataSet ds)
         {
             UtilityClass.GuardAgainstNullArguments("ds", ds);
-            var nonNullDataSet = ds;
 
-            DataTableCollection dtc = nonNullDataSet.Tables;
+            DataTableCollection dtc = ds.Tables;
 
             // Assumes at least one table; UpdateIDwithMaxID, which runs first, returns false
             // otherwise and stops this call.
@@ -399,24 +397,24 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
             if (modified.Length == 0)
                 return true;
 
-            bool _ReturnVal = true;
+            bool returnValue = true;
 
             try
             {
                 for (int i = 0; i < modified.Length; i++)
                 {
                     modified[i].BeginEdit();
-                    modified[i][SizeTableColumnInfoContainer.MODIFIED] = Convert.ToBoolean(true);
+                    modified[i][SizeTableColumnInfoContainer.MODIFIED] = true;
                     modified[i].EndEdit();
                 }
             }
             catch (SystemException e)
             {
                 dbManager.HandleException(e);
-                _ReturnVal = false;
+                returnValue = false;
             }
 
-            return _ReturnVal;
+            return returnValue;
         }
 
         /// <summary>
@@ -425,7 +423,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
         /// <returns>The maximum ID, 0 if the table is empty or -1 on error.</returns>
         private int GetMaxId()
         {
-            int _id = -1;
+            int maxId = -1;
 
             try
             {
@@ -436,23 +434,23 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
 
                 // A row count of zero returns 0 at once, since MAX(ID) on an empty table returns a
                 // database null that cannot be converted.
-                int id = Convert.ToInt32(selectcmd.ExecuteScalar());
+                int rowCount = Convert.ToInt32(selectcmd.ExecuteScalar());
 
-                if (id == 0)
-                    _id = 0;
+                if (rowCount == 0)
+                    maxId = 0;
             }
             catch (SystemException e)
             {
                 dbManager.HandleException(e);
 
-                _id = -1;
+                maxId = -1;
             }
 
             // Reached with -1 when the table has rows or the count failed; both cases fall through
             // to the MAX query.
-            if (_id >= 0)
+            if (maxId >= 0)
             {
-                return _id;
+                return maxId;
             }
 
 
@@ -463,16 +461,16 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
 
                 OleDbCommand selectcmd = new OleDbCommand(selectCmdText, dbManager.Connection);
 
-                _id = Convert.ToInt32(selectcmd.ExecuteScalar());
+                maxId = Convert.ToInt32(selectcmd.ExecuteScalar());
             }
             catch (SystemException e)
             {
-                _id = -1;
+                maxId = -1;
 
                 dbManager.HandleException(e);
             }
 
-            return _id;
+            return maxId;
         }
 
 
