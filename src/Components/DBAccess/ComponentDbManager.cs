@@ -807,7 +807,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
 
             MapIntToString retVal = new MapIntToString();
                         
-            string MAGIC = string.Format(
+            string query = string.Format(
                 "SELECT Groups.[ID], Groups.[Group] FROM Groups "
                 + "WHERE Groups.[Parent] = "
                 + "(Select Groups.[Parent] From Groups where Groups.[ID] = {0}) "
@@ -818,7 +818,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
 
             try
             {
-                AECDBA.OleDbCommand command = new AECDBA.OleDbCommand(MAGIC, Connection);
+                AECDBA.OleDbCommand command = new AECDBA.OleDbCommand(query, Connection);
                 dataReader = command.ExecuteReader();
 
                 while(dataReader.Read())
@@ -960,14 +960,14 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
         {
             // set up
             StringDictionary retVal = new StringDictionary();
-            Autodesk.Aec.OleDb64.OleDbDataReader columnDisplayReader = null;
+            AECDBA.OleDbDataReader columnDisplayReader = null;
             string cmdString = "SELECT [GlobalName], [LocalName] FROM ColumnDisplay WHERE (TableID is Null);";
 
             // Execute query
             try
             {
-                Autodesk.Aec.OleDb64.OleDbCommand displayCmd = 
-                    new Autodesk.Aec.OleDb64.OleDbCommand(cmdString, this.Connection);
+                AECDBA.OleDbCommand displayCmd = 
+                    new AECDBA.OleDbCommand(cmdString, this.Connection);
                 columnDisplayReader = displayCmd.ExecuteReader();
 
                 while(columnDisplayReader.Read())
@@ -1184,11 +1184,11 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
             string query = "SELECT [ID], [Hatch], [I_scale], [M_scale], [Angle] FROM Hatches WHERE [Alias] = @ALIAS";
 
             // execute query
-            Autodesk.Aec.OleDb64.OleDbDataReader hatchReader = null;
+            AECDBA.OleDbDataReader hatchReader = null;
             try
             {
-                Autodesk.Aec.OleDb64.OleDbCommand command = 
-                    new Autodesk.Aec.OleDb64.OleDbCommand(query, this.Connection);
+                AECDBA.OleDbCommand command = 
+                    new AECDBA.OleDbCommand(query, this.Connection);
                 command.Parameters.Add(
                     new AECDBA.OleDbParameter("ALIAS", hatchAlias == null ? string.Empty : hatchAlias));
 
@@ -1237,10 +1237,10 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
             string query = "Select [GAUGE] FROM [GaugeSheetMetal]";
 
             // execute query
-            Autodesk.Aec.OleDb64.OleDbDataReader gaugeReader = null;
+            AECDBA.OleDbDataReader gaugeReader = null;
             try
             {
-                Autodesk.Aec.OleDb64.OleDbCommand command = new Autodesk.Aec.OleDb64.OleDbCommand(query, this.Connection);
+                AECDBA.OleDbCommand command = new AECDBA.OleDbCommand(query, this.Connection);
 
                 gaugeReader = command.ExecuteReader();
             
@@ -1274,10 +1274,10 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
             string query = "Select [THICKNESS] FROM [GaugeSheetMetal] WHERE [Gauge] = @GAUGE;";
 
             // execute query
-            Autodesk.Aec.OleDb64.OleDbDataReader dblReader = null;
+            AECDBA.OleDbDataReader dblReader = null;
             try
             {
-                Autodesk.Aec.OleDb64.OleDbCommand command = new Autodesk.Aec.OleDb64.OleDbCommand(query, this.Connection);
+                AECDBA.OleDbCommand command = new AECDBA.OleDbCommand(query, this.Connection);
                 command.Parameters.Add(
                     new AECDBA.OleDbParameter("GAUGE", strGauge == null ? string.Empty : strGauge));
 

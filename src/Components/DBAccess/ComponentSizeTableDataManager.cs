@@ -298,8 +298,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Components.DBAccess
             if (!useLocalNames && !excludeHiddenColumns)
             {
                 // Return the map passed in without any change
-                dataMap = map;
-                return dataMap;
+                return map;
             }
 
             MapStringToObj columnInfo = GetComponentSizeTableColumnInfo(tableID);
