@@ -108,10 +108,10 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.Sorting
         parsedStrings = new StringCollection();
         // ExtractNextField advances the column index itself, by one for a data field and by two
         // when it also consumes a separator.
-        int maskVectorIndex = 0;
-        for (; maskVectorIndex < sortMaskMatrix[maskMatrixIndex].Count; )
+        int maskColumnIndex = 0;
+        for (; maskColumnIndex < sortMaskMatrix[maskMatrixIndex].Count; )
         {
-          string field = ExtractNextField(ref buffer, maskMatrixIndex, ref maskVectorIndex);
+          string field = ExtractNextField(ref buffer, maskMatrixIndex, ref maskColumnIndex);
           if (field == null)
           {
             //  if we couldn't extract a field from the string for any reason,
@@ -124,7 +124,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.Sorting
 
         //  if the key string is empty after parsing all of the columns, then this vector worked
         //  for this key, so save the info and get out
-        if (buffer.Length == 0 && maskVectorIndex == sortMaskMatrix[maskMatrixIndex].Count)
+        if (buffer.Length == 0 && maskColumnIndex == sortMaskMatrix[maskMatrixIndex].Count)
         {
           parsedInfo = new ParsedInfo(maskMatrixIndex, parsedStrings);
           break;

@@ -61,8 +61,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.Sorting
       }
 
       // The closing bracket found is the first one, so nested brackets are not supported.
-      var mask = workingString;
-      var dataField = mask.Substring(0, nextIndex + 1);
+      var dataField = workingString.Substring(0, nextIndex + 1);
 
       var fieldType = SortMaskDataField.DataFieldType.Unknown;
       int fieldLength = 0;
@@ -117,7 +116,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes.Sorting
         fieldLength = charsToCheck;
       }
 
-      workingString = mask.Substring(nextIndex + 1);
+      workingString = workingString.Substring(nextIndex + 1);
       var segment = new SortMaskDataField();
       segment.fieldLength = fieldLength;
       segment.fieldType = fieldType;
