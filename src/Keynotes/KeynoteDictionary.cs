@@ -85,14 +85,14 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes
             }
 
             // Extract the keys that are not present in the keynote table:
-            StringCollection _keysNotInDictionary = new StringCollection();
+            StringCollection keysNotInDictionary = new StringCollection();
             StringCollection upperInputKeys = new StringCollection();
             foreach (string curKey in inputKeys)
             {
                 upperInputKeys.Add(curKey.ToUpper());
                 if (!dictionary.ContainsKey(curKey))
                 {
-                    _keysNotInDictionary.Add(curKey);
+                    keysNotInDictionary.Add(curKey);
                 }
             }
 
@@ -116,7 +116,7 @@ namespace Autodesk.ADT.AecDtlDbLib.Keynotes
             }
 
             // Look up the used but not presently in dictionary keys
-            StringDictionary newKeynotes = keynoteFinder.GetkeynoteDictionary(_keysNotInDictionary);
+            StringDictionary newKeynotes = keynoteFinder.GetkeynoteDictionary(keysNotInDictionary);
             enumerator = newKeynotes.Keys.GetEnumerator();
             while (enumerator.MoveNext())
             {
